@@ -153,6 +153,10 @@ namespace MonoDevelop.Core
 			this.path = path;
 		}
 
+		public string Extension {
+			get { return Path.GetExtension (path); }
+		}
+
 		public FilePath ParentDirectory {
 			get { return new FilePath (Path.GetDirectoryName (path)); }
 		}
@@ -172,10 +176,50 @@ namespace MonoDevelop.Core
 			return path.path;
 		}
 
+		public static bool operator == (FilePath a, FilePath b)
+		{
+			return a.Equals (b);
+		}
+
+		public static bool operator != (FilePath a, FilePath b)
+		{
+			return !a.Equals (b);
+		}
+
+		public override bool Equals (object obj)
+		{
+			return obj is FilePath other && string.Equals (Normalize (path), Normalize (other.path), StringComparison.Ordinal);
+		}
+
+		public override int GetHashCode ()
+		{
+			return (Normalize (path) ?? "").GetHashCode ();
+		}
+
+		static string Normalize (string path)
+		{
+			return path == null ? null : Path.GetFullPath (path);
+		}
+
 		public override string ToString ()
 		{
 			return path;
 		}
+	}
+
+	public interface IProgressMonitor
+	{
+	}
+
+	public class ProgressMonitor : IProgressMonitor
+	{
+	}
+}
+
+namespace MonoDevelop.Core.ProgressMonitoring
+{
+	public class NullProgressMonitor : ProgressMonitor
+	{
 	}
 }
 

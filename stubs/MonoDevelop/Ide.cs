@@ -5,6 +5,9 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading.Tasks;
+using MonoDevelop.Core;
+using MonoDevelop.Projects;
 using MonoDevelop.Components.Commands;
 using MonoDevelop.Ide.Extensions;
 
@@ -17,6 +20,8 @@ namespace MonoDevelop.Ide
 		public static bool IsInitialized { get; private set; }
 
 		public static CommandManager CommandService { get; } = new CommandManager ();
+
+		public static ProjectOperations ProjectOperations { get; } = new ProjectOperations ();
 
 		public static event EventHandler FocusIn;
 		public static event EventHandler FocusOut;
@@ -42,6 +47,22 @@ namespace MonoDevelop.Ide
 			foreach (var customizer in customizers)
 				customizer.RunCoreShutdown ();
 			customizers.Clear ();
+		}
+	}
+}
+
+namespace MonoDevelop.Ide
+{
+	public class ProjectOperations
+	{
+		/// <summary>
+		/// Saves the projects. The stand-in saves them before it returns.
+		/// </summary>
+		public Task SaveAsync (IEnumerable<Project> projects)
+		{
+			foreach (var project in projects)
+				project.Save (new ProgressMonitor ());
+			return Task.CompletedTask;
 		}
 	}
 }

@@ -6,7 +6,6 @@ using Mono.Addins;
 using MonoDevelop.Components;
 using MonoDevelop.Core;
 using MonoDevelop.Ide;
-using MonoDevelop.Ide.Gui.Components;
 using MonoDevelop.Ide.Tasks;
 using Mono.TextEditor;
 using Xwt.Drawing;

@@ -21,6 +21,7 @@ namespace ValvaVik.Forms
     const string crossPlatIdentifiers = "CrossPlatIdentifiers";
     const string targetPlatform = "TargetPlatform";
     const string sharedCode = "SharedCode";
+    const string xaml = "Xaml";
 
     XamarinFormsProjectTemplateWizard wizard;
     IXamarinFormsProjectConfigurationViewBackend view;
@@ -32,6 +33,8 @@ namespace ValvaVik.Forms
     public bool HasSharedCode { get; private set; }
 
     public bool HasIOS { get; private set; }
+
+    public bool HasXaml { get; private set; }
 
     public XamarinFormsProjectTemplateWizardPage(XamarinFormsProjectTemplateWizard wizard)
     {
@@ -62,6 +65,7 @@ namespace ValvaVik.Forms
       HasCrossPlatIdentifiers = wizard.IsSupportedParameter (crossPlatIdentifiers);
       HasTargetPlatform = wizard.IsSupportedParameter (targetPlatform);
       HasSharedCode = wizard.IsSupportedParameter (sharedCode);
+      HasXaml = wizard.IsSupportedParameter (xaml);
 
       // Runs after the platform flags because the OrganizationIdentifier setter calls
       // UpdateCanMoveNext, which reads them.
@@ -295,6 +299,18 @@ namespace ValvaVik.Forms
         // its inverse.
         PropertyService.Set (UsePortableClassLibraryPropertyName, value);
         UpdateSharedCodeTemplateParameters();
+      }
+    }
+
+    bool isXamlSelected = false;
+
+    public bool IsXamlSelected {
+      get {
+        return this.isXamlSelected;
+      }
+      set {
+        this.isXamlSelected = value;
+        this.wizard.Parameters ["UseXaml"] = value.ToString();
       }
     }
 

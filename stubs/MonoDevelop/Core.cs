@@ -131,6 +131,15 @@ namespace MonoDevelop.Core
 		public static bool IsMac {
 			get { return RuntimeInformation.IsOSPlatform (OSPlatform.OSX); }
 		}
+
+		public static Version OSVersion {
+			get { return Environment.OSVersion.Version; }
+		}
+	}
+
+	public static class MacSystemInformation
+	{
+		public static readonly Version Yosemite = new Version (10, 10);
 	}
 
 	public static class GettextCatalog

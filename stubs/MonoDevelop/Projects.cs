@@ -24,6 +24,16 @@ namespace MonoDevelop.Projects
 		readonly List<ProjectServiceExtension> extensions = new List<ProjectServiceExtension> ();
 
 		/// <summary>
+		/// The project types this host can create, such as MonoDroid.
+		/// </summary>
+		public List<string> ProjectTypes { get; } = new List<string> ();
+
+		public bool CanCreateProject (string type)
+		{
+			return ProjectTypes.Contains (type);
+		}
+
+		/// <summary>
 		/// Solution extensions the add-ins register; each solution read gets new instances.
 		/// </summary>
 		public List<Type> SolutionExtensionTypes { get; } = new List<Type> ();
@@ -71,7 +81,11 @@ namespace MonoDevelop.Projects
 		}
 	}
 
-	public class WorkspaceItem
+	public interface IWorkspaceFileObject
+	{
+	}
+
+	public class WorkspaceItem : IWorkspaceFileObject
 	{
 		public FilePath FileName { get; protected set; }
 	}

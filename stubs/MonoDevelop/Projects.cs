@@ -47,6 +47,14 @@ namespace MonoDevelop.Projects
 		}
 
 		/// <summary>
+		/// Reads a single project file.
+		/// </summary>
+		public Project ReadSolutionItem (ProgressMonitor monitor, string fileName)
+		{
+			return Project.Read (fileName);
+		}
+
+		/// <summary>
 		/// Reads a solution through the chain of project service extensions; the end of the chain
 		/// reads the file itself.
 		/// </summary>
@@ -185,8 +193,13 @@ namespace MonoDevelop.Projects
 
 		protected override void ReadItem (XElement item, string include, string directory)
 		{
-			if (item.Name.LocalName == "Reference")
-				References.Add (new ProjectReference { Reference = include });
+			if (item.Name.LocalName == "Reference") {
+				var hintPath = (string)item.Elements ().FirstOrDefault (e => e.Name.LocalName == "HintPath");
+				References.Add (new ProjectReference {
+					Reference = include,
+					HintPath = hintPath == null ? null : Path.GetFullPath (Path.Combine (directory, hintPath.Replace ('\\', Path.DirectorySeparatorChar))),
+				});
+			}
 			base.ReadItem (item, include, directory);
 		}
 	}
@@ -197,6 +210,11 @@ namespace MonoDevelop.Projects
 		/// The assembly name the reference gives, such as "Xamarin.Forms.Core, Version=2.0.0.0".
 		/// </summary>
 		public string Reference { get; set; }
+
+		/// <summary>
+		/// The referenced assembly's full path, where the reference gives one.
+		/// </summary>
+		public string HintPath { get; set; }
 	}
 
 	public class ProjectFile

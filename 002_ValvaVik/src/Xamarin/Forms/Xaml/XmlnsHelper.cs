@@ -54,7 +54,7 @@ namespace Xamarin.Forms.Xaml
 			}
 		}
 
-		public static List<Tuple<string, string>> GetAllNamespaces (XDocument xdoc)
+		public static List<Tuple<string, string>> GetAllNamespaces (this XDocument xdoc)
 		{
 			var list = new List<Tuple<string, string>> ();
 			// The default, unprefixed namespace always comes first, even without an xmlns

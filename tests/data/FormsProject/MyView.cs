@@ -1,0 +1,6 @@
+namespace FormsProject
+{
+	public class MyView : Xamarin.Forms.ContentView
+	{
+	}
+}

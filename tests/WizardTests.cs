@@ -71,6 +71,8 @@ public class WizardTests
 		var wizard = Wizard (addin);
 		var page = wizard.GetPage (0);
 		var widget = Show (page);
+		// The widget passes its size on to its children, so they are laid out.
+		Assert.True (Find<Entry> (widget, "appNameTextBox").Allocation.Width > 100);
 		Assert.False (page.CanMoveToNextPage);
 
 		Type (Find<Entry> (widget, "appNameTextBox"), "My App!");

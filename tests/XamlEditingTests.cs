@@ -98,6 +98,8 @@ public class XamlEditingTests : IDisposable
 		Assert.Single (inStack, "BackgroundColor");
 		Assert.DoesNotContain ("Hidden", inStack);
 
+		Assert.Equal ("The text the label shows.", Complete ("<Label $/>").Single (c => c.DisplayText == "Text").Description);
+
 		var inGrid = Texts ("<Grid>\n<Button x:Name=\"b\" $/>\n</Grid>");
 		Assert.Subset (new HashSet<string> (inGrid), new HashSet<string> { "Clicked", "Text", "Grid.Row", "Grid.Column" });
 		Assert.DoesNotContain ("x:Name", inGrid);

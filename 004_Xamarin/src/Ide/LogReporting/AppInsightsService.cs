@@ -14,7 +14,8 @@ namespace Xamarin.Ide.LogReporting
 	/// </summary>
 	static class AppInsightsService
 	{
-		const string InstrumentationKey = "5a1f6c8e-3b9d-4e27-9c41-7d2e0f8a6b13";
+		// The channel drops items without an instrumentation key; the endpoint decides where they go.
+		const string InstrumentationKey = "00000000-0000-0000-0000-000000000000";
 
 		static TelemetryClient client;
 		static InMemoryChannel channel;

@@ -55,6 +55,7 @@ public class SolutionExtensionTests : IDisposable
 		Open (addin);
 
 		Assert.Equal ("MSBuild:UpdateDesignTimeXaml", Generator ("App/App.csproj", "MainPage.xaml"));
+		Assert.Equal ("MSBuild:UpdateDesignTimeXaml", Generator ("App/App.csproj", "SecondPage.xaml"));
 		Assert.Equal ("MSBuild:UpdateDesignTimeXaml", Generator ("Shared/Shared.projitems", "$(MSBuildThisFileDirectory)SharedPage.xaml"));
 		Assert.DoesNotContain ("SharedPage", File.ReadAllText (Path.Combine (dir, "App", "App.csproj")));
 		Assert.Equal (lib, File.ReadAllText (Path.Combine (dir, "Lib", "Lib.csproj")));

@@ -124,7 +124,8 @@ namespace MonoDevelop.Projects
 
 	public class Project : WorkspaceItem
 	{
-		readonly Dictionary<string, XDocument> documents = new Dictionary<string, XDocument> ();
+		// The file each item document came from: the project file and the .projitems it imports.
+		readonly Dictionary<XDocument, string> documents = new Dictionary<XDocument, string> ();
 
 		public string Name {
 			get { return Path.GetFileNameWithoutExtension (FileName); }
@@ -144,13 +145,13 @@ namespace MonoDevelop.Projects
 		void ReadDocument (string fileName)
 		{
 			var doc = XDocument.Load (fileName, LoadOptions.PreserveWhitespace);
-			documents [fileName] = doc;
+			documents [doc] = fileName;
 			var directory = Path.GetDirectoryName (fileName);
 			foreach (var element in doc.Root.Elements ()) {
 				if (element.Name.LocalName == "Import") {
-					var import = Path.Combine (directory, Expand ((string)element.Attribute ("Project"), directory).Replace ('\\', Path.DirectorySeparatorChar));
+					var import = Resolve (directory, Expand ((string)element.Attribute ("Project"), directory));
 					if (File.Exists (import) && Path.GetExtension (import) == ".projitems")
-						ReadDocument (Path.GetFullPath (import));
+						ReadDocument (import);
 				}
 				if (element.Name.LocalName != "ItemGroup")
 					continue;
@@ -163,7 +164,7 @@ namespace MonoDevelop.Projects
 		{
 			if (item.Name.LocalName.EndsWith ("Reference", StringComparison.Ordinal))
 				return;
-			Files.Add (new ProjectFile (item, Path.GetFullPath (Path.Combine (directory, include.Replace ('\\', Path.DirectorySeparatorChar)))));
+			Files.Add (new ProjectFile (item, Resolve (directory, include)));
 		}
 
 		static string Expand (string value, string directory)
@@ -172,13 +173,22 @@ namespace MonoDevelop.Projects
 		}
 
 		/// <summary>
+		/// The full path of a path that a project file gives relative to its folder, with either separator.
+		/// </summary>
+		internal static string Resolve (string directory, string relativePath)
+		{
+			return Path.GetFullPath (Path.Combine (directory, relativePath.Replace ('\\', Path.DirectorySeparatorChar)));
+		}
+
+		/// <summary>
 		/// Writes the changed items back into the file each came from; other files stay untouched.
 		/// </summary>
 		public void Save (IProgressMonitor monitor)
 		{
-			foreach (var changed in Files.Where (f => f.WriteBack ()).Select (f => f.Element.Document).Distinct ()) {
-				var fileName = documents.First (d => d.Value == changed).Key;
-				using (var writer = new StreamWriter (fileName, false, new System.Text.UTF8Encoding (false))) {
+			// Every changed item is put into its document before any document is written.
+			var changedDocuments = Files.Where (f => f.WriteBack ()).Select (f => f.Element.Document).Distinct ().ToList ();
+			foreach (var changed in changedDocuments) {
+				using (var writer = new StreamWriter (documents [changed], false, new System.Text.UTF8Encoding (false))) {
 					if (changed.Declaration != null)
 						writer.Write (changed.Declaration);
 					writer.Write (changed.ToString (SaveOptions.DisableFormatting));
@@ -197,7 +207,7 @@ namespace MonoDevelop.Projects
 				var hintPath = (string)item.Elements ().FirstOrDefault (e => e.Name.LocalName == "HintPath");
 				References.Add (new ProjectReference {
 					Reference = include,
-					HintPath = hintPath == null ? null : Path.GetFullPath (Path.Combine (directory, hintPath.Replace ('\\', Path.DirectorySeparatorChar))),
+					HintPath = hintPath == null ? null : Resolve (directory, hintPath),
 				});
 			}
 			base.ReadItem (item, include, directory);
@@ -282,7 +292,7 @@ namespace MonoDevelop.Projects.MSBuild
 			foreach (var line in File.ReadAllLines (fileName)) {
 				var match = projectLine.Match (line);
 				if (match.Success)
-					sfile.ProjectFiles.Add (Path.Combine (directory, match.Groups [1].Value.Replace ('\\', Path.DirectorySeparatorChar)));
+					sfile.ProjectFiles.Add (Project.Resolve (directory, match.Groups [1].Value));
 			}
 			return sfile;
 		}

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using MonoDevelop.Ide.CodeCompletion;
@@ -223,7 +222,7 @@ namespace MonoDevelop.Xml.Parser
 							break;
 						if (c == '>') {
 							OpenCurrent (false, beginLine, beginColumn);
-						} else if (c == '/' && i + 1 < text.Length && text [i + 1] == '>') {
+						} else if (c == '/' && i + 1 < end && text [i + 1] == '>') {
 							i++;
 							column++;
 							OpenCurrent (true, beginLine, beginColumn);
@@ -274,9 +273,9 @@ namespace MonoDevelop.Xml.Parser
 					case XmlParserState.AttributeValue:
 						if (c != quote) {
 							value.Append (c);
-							currentAttribute.Value = value.ToString ();
 							break;
 						}
+						currentAttribute.Value = value.ToString ();
 						current.Attributes.Add (currentAttribute);
 						currentAttribute = null;
 						State = XmlParserState.Tag;
@@ -299,6 +298,8 @@ namespace MonoDevelop.Xml.Parser
 					column++;
 				}
 			}
+			if (State == XmlParserState.AttributeValue)
+				currentAttribute.Value = value.ToString ();
 			if (end < text.Length)
 				return;
 			if (State != XmlParserState.Free)
@@ -417,15 +418,13 @@ namespace MonoDevelop.Xml.Editor
 			case XmlParserState.Tag:
 			case XmlParserState.AttributeName:
 			case XmlParserState.AfterAttributeName:
-				var existing = new Dictionary<string, string> ();
-				foreach (var attribute in engine.CurrentElement.Attributes)
-					existing [attribute.Name.FullName] = attribute.Value;
-				// The rest of the start tag, after the caret, holds attributes already written too.
+				// The attributes already written include those after the caret: read the start tag to its end.
 				var tagEnd = Editor.Text.IndexOfAny (new [] { '>', '<' }, Editor.CaretOffset);
-				var rest = Editor.Text.Substring (Editor.CaretOffset, (tagEnd < 0 ? Editor.Text.Length : tagEnd) - Editor.CaretOffset);
-				foreach (Match match in Regex.Matches (rest, "([^\\s=\"'/<>]+)\\s*=\\s*(\"[^\"]*\"|'[^']*')"))
-					existing [match.Groups [1].Value] = match.Groups [2].Value.Trim ('"', '\'');
-				return GetAttributeCompletions (engine.CurrentElement, existing, token);
+				var tag = XmlParser.Parse (Editor.Text, tagEnd < 0 ? Editor.Text.Length : tagEnd).CurrentElement;
+				var existing = new Dictionary<string, string> ();
+				foreach (var attribute in tag.Attributes)
+					existing [attribute.Name.FullName] = attribute.Value;
+				return GetAttributeCompletions (tag, existing, token);
 			case XmlParserState.AttributeValue:
 				return GetAttributeValueCompletions (engine.CurrentElement, engine.CurrentAttribute, token);
 			default:

@@ -6,21 +6,11 @@ using MonoDevelop.Projects;
 
 namespace Xamarin.Ide.Insights.Templating
 {
-	public class InsightsProjectConfigurationControl : ProjectConfigurationControl
+	public class InsightsProjectConfigurationControl : ParameterCheckBoxControl
 	{
-		readonly TemplateParameters parameters;
-
 		public InsightsProjectConfigurationControl (TemplateParameters parameters)
+			: base (parameters, "UseInsights", "Add Insights to the app")
 		{
-			this.parameters = parameters;
-			parameters ["UseInsights"] = false.ToString ();
-		}
-
-		protected override object CreateNativeWidget ()
-		{
-			var check = new Gtk.CheckButton ("Add Insights to the app");
-			check.Toggled += (sender, e) => parameters ["UseInsights"] = check.Active.ToString ();
-			return check;
 		}
 	}
 

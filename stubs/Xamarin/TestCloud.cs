@@ -4,21 +4,11 @@ using MonoDevelop.Ide.Templates;
 
 namespace Xamarin.TestCloud.Gui
 {
-	public class TestCloudProjectConfigurationControl : ProjectConfigurationControl
+	public class TestCloudProjectConfigurationControl : ParameterCheckBoxControl
 	{
-		readonly TemplateParameters parameters;
-
 		public TestCloudProjectConfigurationControl (TemplateParameters parameters)
+			: base (parameters, "UseTestCloud", "Add an automated UI test project")
 		{
-			this.parameters = parameters;
-			parameters ["UseTestCloud"] = false.ToString ();
-		}
-
-		protected override object CreateNativeWidget ()
-		{
-			var check = new Gtk.CheckButton ("Add an automated UI test project");
-			check.Toggled += (sender, e) => parameters ["UseTestCloud"] = check.Active.ToString ();
-			return check;
 		}
 	}
 }

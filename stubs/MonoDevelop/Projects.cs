@@ -21,7 +21,13 @@ namespace MonoDevelop.Projects
 
 	public class ProjectService
 	{
-		readonly List<ProjectServiceExtension> extensions = new List<ProjectServiceExtension> ();
+		// The chain of project service extensions; its last link reads the file itself.
+		ProjectServiceExtension chain;
+
+		public ProjectService ()
+		{
+			chain = new ProjectServiceExtension { Service = this };
+		}
 
 		/// <summary>
 		/// The project types this host can create, such as MonoDroid.
@@ -40,10 +46,9 @@ namespace MonoDevelop.Projects
 
 		public void AddExtension (ProjectServiceExtension extension)
 		{
-			if (extensions.Count > 0)
-				extensions [extensions.Count - 1].Next = extension;
 			extension.Service = this;
-			extensions.Add (extension);
+			extension.Next = chain;
+			chain = extension;
 		}
 
 		/// <summary>
@@ -55,12 +60,11 @@ namespace MonoDevelop.Projects
 		}
 
 		/// <summary>
-		/// Reads a solution through the chain of project service extensions; the end of the chain
-		/// reads the file itself.
+		/// Reads a solution through the chain of project service extensions.
 		/// </summary>
 		public WorkspaceItem ReadWorkspaceItem (ProgressMonitor monitor, string fileName)
 		{
-			return extensions.Count > 0 ? extensions [0].LoadWorkspaceItem (monitor, fileName) : Solution.Read (monitor, fileName, SolutionExtensionTypes);
+			return chain.LoadWorkspaceItem (monitor, fileName);
 		}
 	}
 

@@ -13,12 +13,16 @@ namespace ValvaVik.Forms
   public partial class FormsParsedDocument : ParsedDocument
   {
     readonly List<XmlParseError> parseErrors;
+    readonly string xamlPrefix;
 
     public FormsParsedDocument (string fileName, string content) : base (fileName)
     {
       var parser = XmlParser.Parse (content);
       XDocument = parser.Document;
       parseErrors = parser.Errors;
+      // The prefix of the XAML language namespace, x unless the root maps another.
+      xamlPrefix = XDocument.RootElement?.Attributes.Where (a => a.Name.Prefix == "xmlns" && a.Value.StartsWith ("http://schemas.microsoft.com/winfx/", StringComparison.Ordinal))
+        .Select (a => a.Name.Name).FirstOrDefault () ?? "x";
 
       // x:Class="Ns.Sub.Type" gives the namespace Ns.Sub and the type Type.
       var xClass = XamlAttribute (XDocument.RootElement, "Class");
@@ -42,10 +46,7 @@ namespace ValvaVik.Forms
     {
       if (element == null)
         return null;
-      var root = XDocument.RootElement;
-      var prefix = root.Attributes.Where (a => a.Name.Prefix == "xmlns" && a.Value.StartsWith ("http://schemas.microsoft.com/winfx/", StringComparison.Ordinal))
-        .Select (a => a.Name.Name).FirstOrDefault () ?? "x";
-      return element.Attributes.FirstOrDefault (a => a.Name.Prefix == prefix && a.Name.Name == name);
+      return element.Attributes.FirstOrDefault (a => a.Name.Prefix == xamlPrefix && a.Name.Name == name);
     }
   }
 }

@@ -74,6 +74,8 @@ public class WizardTests
 		// The widget passes its size on to its children, so they are laid out.
 		Assert.True (Find<Entry> (widget, "appNameTextBox").Allocation.Width > 100);
 		Assert.False (page.CanMoveToNextPage);
+		// The Android row, kept for the cross-platform identifiers, shows its icon.
+		Assert.Single (Find<Box> (widget, "androidImageVBox").Children);
 
 		Type (Find<Entry> (widget, "appNameTextBox"), "My App!");
 		Type (Find<Entry> (widget, "organizationTextBox"), "My Org");

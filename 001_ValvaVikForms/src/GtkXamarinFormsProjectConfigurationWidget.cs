@@ -232,7 +232,7 @@ namespace ValvaVik.Forms
 			};
 			deviceLargeImageVBox.PackStart (backgroundImageView, true, true, 0);
 			
-			if (wizardPage.HasIOS) {
+			if (wizardPage.HasCrossPlatIdentifiers) {
 				androidImageView = new ImageView {
 					Xalign = 0,
 					Image = androidImage
@@ -240,7 +240,7 @@ namespace ValvaVik.Forms
 				androidImageVBox.PackStart (androidImageView, false, false, 0);
 			}
 			
-			if (wizardPage.HasCrossPlatIdentifiers) {
+			if (wizardPage.HasIOS) {
 				iOSImageView = new ImageView {
 					Xalign = 0,
 					Image = iOSImage
@@ -377,6 +377,9 @@ namespace ValvaVik.Forms
 			Dispose (identifierTooltip);
 			Dispose (portableLibraryTooltip);
 			Dispose (sharedLibraryTooltip);
+			Dispose (androidImage);
+			Dispose (iOSImage);
+			base.Dispose ();
 		}
 		
 		void Dispose (IDisposable disposable)

@@ -214,14 +214,14 @@ A good solution for app developers writing code that is only intended for sharin
 			backgroundImageView.Image = backgroundImage;
 			deviceLargeImageVBox.PackStart (backgroundImageView, true, true, 0);
 
-			if (wizardPage.HasIOS) {
+			if (wizardPage.HasCrossPlatIdentifiers) {
 				androidImageView = new ImageView ();
 				androidImageView.Xalign = 0;
 				androidImageView.Image = androidImage;
 				androidImageVBox.PackStart (androidImageView, false, false, 0);
 			}
 
-			if (wizardPage.HasCrossPlatIdentifiers) {
+			if (wizardPage.HasIOS) {
 				iOSImageView = new ImageView ();
 				iOSImageView.Xalign = 0;
 				iOSImageView.Image = iOSImage;
@@ -377,6 +377,9 @@ A good solution for app developers writing code that is only intended for sharin
 			Dispose (identifierTooltip);
 			Dispose (portableLibraryTooltip);
 			Dispose (sharedLibraryTooltip);
+			Dispose (androidImage);
+			Dispose (iOSImage);
+			base.Dispose ();
 		}
 
 		/// <summary>

@@ -84,6 +84,9 @@ public class XamlEditingTests : IDisposable
 		var texts = Texts ("<Grid>\n<Label.Text>\n<$\n</Label.Text>\n</Grid>");
 		Assert.DoesNotContain ("Label", texts);
 		Assert.DoesNotContain ("Button", texts);
+		// Nor does a property whose type is an array.
+		texts = Texts ("<local:MyView>\n<MyView.Items>\n<$\n</MyView.Items>\n</local:MyView>");
+		Assert.DoesNotContain ("Label", texts);
 	}
 
 	[Fact]

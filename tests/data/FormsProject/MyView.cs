@@ -2,5 +2,6 @@ namespace FormsProject
 {
 	public class MyView : Xamarin.Forms.ContentView
 	{
+		public Xamarin.Forms.View[] Items { get; set; }
 	}
 }

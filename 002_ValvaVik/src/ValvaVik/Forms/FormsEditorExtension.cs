@@ -214,9 +214,9 @@ namespace ValvaVik.Forms
                 var eventHandlerName = "Handle_" + event_.Name;
 
                 // The handler stub is inserted at a declaration of the code-behind type whose file
-                // does not end in "g.cs", so generated partial files are skipped; First throws if
+                // does not end in ".g.cs", so generated partial files are skipped; First throws if
                 // every location of the type is in such a file.
-                list.Add(new CreateEventHandleCompletionData(eventHandlerName, DocumentContext.Project, CreateEventHandlerSyntax(eventHandlerName, event_.Type), context.ThisType, context.ThisType.Locations.First(l => !l.SourceTree.FilePath.EndsWith("g.cs", StringComparison.Ordinal))));
+                list.Add(new CreateEventHandleCompletionData(eventHandlerName, DocumentContext.Project, CreateEventHandlerSyntax(eventHandlerName, event_.Type), context.ThisType, context.ThisType.Locations.First(l => !l.SourceTree.FilePath.EndsWith(".g.cs", StringComparison.Ordinal))));
                 return;
             }
             if (p.Type.SpecialType == SpecialType.System_Boolean)
@@ -371,6 +371,8 @@ namespace ValvaVik.Forms
                 return;
 
             var propertyReturnType = property.GetReturnType() as INamedTypeSymbol;
+            if (propertyReturnType == null)
+                return;
             // For a collection property, children are instances of the ICollection<T> item type;
             // otherwise a single value is expected, which needs a setter.
             var enumerableType = propertyReturnType.AllInterfaces.FirstOrDefault(i => i.OriginalDefinition.SpecialType == SpecialType.System_Collections_Generic_ICollection_T);

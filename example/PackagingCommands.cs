@@ -65,6 +65,7 @@ static partial class Program
 		Console.WriteLine ("License: " + FirstLine (package.License));
 		Console.WriteLine ("Details: " + FirstLine (package.Details));
 		Console.WriteLine ("GettingStarted: " + FirstLine (package.GettingStarted));
+		package.Dispose ();
 		return 0;
 	}
 

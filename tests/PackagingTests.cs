@@ -74,7 +74,17 @@ public class PackagingTests : IDisposable
 	public void CreatedPackageOpensAndItsSampleReferencesTheShippedBinary ()
 	{
 		var spec = MakeSpec (skipDocs: true);
-		new PackageCreator ().CreatePackage (spec);
+		// A sample given by a path relative to the working folder, with a file to leave out.
+		Write ("s/App/Notes.txt", "not for the package");
+		spec.SampleSpecs [0].FilePath = Path.Combine ("s", "Sample.sln");
+		spec.SampleSpecs [0].RemoveFiles.Add ("App/Notes.txt");
+		var workingDirectory = Environment.CurrentDirectory;
+		Environment.CurrentDirectory = dir;
+		try {
+			new PackageCreator ().CreatePackage (spec);
+		} finally {
+			Environment.CurrentDirectory = workingDirectory;
+		}
 
 		var package = new ComponentPackage (spec.PackagePath);
 		Assert.Equal ("MyComp", package.Manifest.Id);
@@ -94,6 +104,7 @@ public class PackagingTests : IDisposable
 			var sln = ReadEntry (zip, "MyComp-1.2.0/samples/Sample/Sample.sln");
 			Assert.Contains ("App.csproj", sln);
 			Assert.DoesNotContain ("Lib.csproj", sln);
+			Assert.Null (zip.GetEntry ("MyComp-1.2.0/samples/Sample/App/Notes.txt"));
 		}
 	}
 

@@ -8,7 +8,7 @@ using ICSharpCode.SharpZipLib.Zip;
 namespace Xamarin.Components.Packaging
 {
 	[Serializable]
-	public class ComponentPackage
+	public class ComponentPackage : IDisposable
 	{
 		const string MissingRootDirectory = "Package format is incorrect; root directory must be {0}.";
 
@@ -98,7 +98,17 @@ namespace Xamarin.Components.Packaging
 			this.zipFile = new ZipFile (file);
 			this.zipEntries = this.zipFile.Cast<ZipEntry> ().Select (x => x.Name).ToArray ();
 			this.name = new ComponentPackageFileName (file);
-			Init ();
+			try {
+				Init ();
+			} catch {
+				this.zipFile.Close ();
+				throw;
+			}
+		}
+
+		public void Dispose ()
+		{
+			this.zipFile.Close ();
 		}
 
 		static string GetZipDirectoryName (string filePath)
@@ -177,9 +187,9 @@ namespace Xamarin.Components.Packaging
 
 		void CheckAllEntriesAreRooted ()
 		{
-			// The test is a plain prefix match, so an entry under a sibling folder whose name
-			// merely starts with the root name also passes.
-			var containsCruft = this.zipEntries.All (x => x.StartsWith (name.RootDirectoryName));
+			// Every entry must lie inside the root folder; a sibling folder whose name merely
+			// starts with the root name does not pass.
+			var containsCruft = this.zipEntries.All (x => x.StartsWith (name.RootDirectoryName + "/"));
 			
 			if (!containsCruft)
 				throw new InvalidPackageException ("Not all entries in file are rooted in " + name.RootDirectoryName + ". Check for cruft in your package."); 
@@ -254,9 +264,10 @@ namespace Xamarin.Components.Packaging
 					dimensions = fileName.Substring (lastIndex + 1, atIndex - lastIndex - 1);
 
 				// Only the width is kept; "Component_128x128@2x" gives id "Component", width 128,
-				// retina true. A non-numeric width makes Int32.Parse throw a FormatException
-				// rather than InvalidPackageException.
-				var width = Int32.Parse (dimensions.Split ('x').First ());
+				// retina true. A non-numeric width is rejected as an invalid package.
+				int width;
+				if (!Int32.TryParse (dimensions.Split ('x').First (), out width))
+					throw new InvalidPackageException ("Icon names must end in the dimensions of the icon. E.g., Component_512x512.png");
 				var retina = (atIndex != -1 && fileName.Substring (atIndex + 1).Equals ("2x"));
 
 				if (id != Manifest.Id)
@@ -368,9 +379,10 @@ namespace Xamarin.Components.Packaging
 						.Where (x => x != libPath)
 						.Select (x => {
 							// For "Root/lib/ios/Foo.dll" this yields "ios". An entry directly in
-							// lib/ with no further slash makes IndexOf return -1 and Substring
-							// throw.
+							// lib/, outside any framework folder, is rejected.
 							var str = x.Replace (libPath, String.Empty);
+							if (str.IndexOf ('/') < 0)
+								throw new InvalidPackageException ("Library files must be in a framework folder under lib: " + x);
 							return str.Substring (0, str.IndexOf ('/'));
 						})
 						.Distinct());

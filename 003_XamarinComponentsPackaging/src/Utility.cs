@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace Xamarin.Components.Packaging
 {
@@ -21,7 +22,7 @@ namespace Xamarin.Components.Packaging
                 FileName = command,
                 Arguments = String.Join(" ",
                                         args.Where(x => !String.IsNullOrWhiteSpace(x))
-                                            .Select(x => "\"" + x.Replace("\"", "\\\"") + "\"")),
+                                            .Select(x => "\"" + Regex.Replace(Regex.Replace(x, @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1") + "\"")),
                 CreateNoWindow = true,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
@@ -29,7 +30,7 @@ namespace Xamarin.Components.Packaging
             };
 
             Console.WriteLine("Running{0} {1} {2}...", verbose ? " (VERBOSE)" : "", psi.FileName, psi.Arguments);
-            var proc = Process.Start(psi);
+            using var proc = Process.Start(psi);
             if (verbose)
                 proc.OutputDataReceived +=
                     (s, e) => Console.WriteLine(e.Data);

@@ -221,7 +221,7 @@ namespace Xamarin.Components.Packaging.Creation {
       }
 
       var entryDir = spec.PackageFileName.RootDirectoryName + "/samples/" + Path.GetFileNameWithoutExtension(solutionPath);
-      var solutionRootDirectory = Path.GetDirectoryName(solutionPath);
+      var solutionRootDirectory = Path.GetDirectoryName(Path.GetFullPath(solutionPath));
 
       // Find project directories included in the solution
       var directoriesToInclude =
@@ -690,22 +690,23 @@ namespace Xamarin.Components.Packaging.Creation {
 			}
 
 			var mdocAssemblyTmpFile = Path.GetTempFileName ();
+			try {
+				// Call mdoc here, hopefully this doesn't change the users PATH so they can't find mdoc when developing
+				// We could prepend the PATH with the mdocPath, but I don't think that would be wise for a build tool.
+				var pathToMdoc = GetPathToMdocTool();
+				Utility.Exe (pathToMdoc, "export-msxdoc", "--debug", indexRootDir, "-o", mdocAssemblyTmpFile);
 
-			// Call mdoc here, hopefully this doesn't change the users PATH so they can't find mdoc when developing
-			// We could prepend the PATH with the mdocPath, but I don't think that would be wise for a build tool.
-			var pathToMdoc = GetPathToMdocTool();
-			Utility.Exe (pathToMdoc, "export-msxdoc", "--debug", indexRootDir, "-o", mdocAssemblyTmpFile);
 
-
-			// Every library gets the same exported XML, named after its own assembly, under its
-			// framework folder.
-			foreach (var library in spec.LibrarySpecs) {
-				this.WriteFile (zipStream,
-					spec.PackageFileName.RootDirectoryName + "/lib/" + library.Framework + "/" + Path.GetFileNameWithoutExtension (library.FilePath) + ".xml",
-					mdocAssemblyTmpFile);
+				// Every library gets the same exported XML, named after its own assembly, under its
+				// framework folder.
+				foreach (var library in spec.LibrarySpecs) {
+					this.WriteFile (zipStream,
+						spec.PackageFileName.RootDirectoryName + "/lib/" + library.Framework + "/" + Path.GetFileNameWithoutExtension (library.FilePath) + ".xml",
+						mdocAssemblyTmpFile);
+				}
+			} finally {
+				File.Delete (mdocAssemblyTmpFile);
 			}
-
-			File.Delete (mdocAssemblyTmpFile);
 		}
 
 		private void WriteSourceFile (string path, PackageSpec spec)

@@ -257,16 +257,16 @@ namespace Xamarin.Ide.LogReporting
 
 		static void DisableEventTracking ()
 		{
-			// Before the IDE is initialized this returns early, leaving EventsCollectionEnabled
-			// and the core handlers unchanged.
-			if (!IdeApp.IsInitialized)
-				return;
-
 			EventsCollectionEnabled = false;
 
 			InstrumentationService.UnregisterInstrumentationConsumer (eventsConsumer);
 			AddinManager.AddinLoaded -= HandleAddinLoaded;
 			AddinManager.AddinUnloaded -= HandleAddinUnloaded;
+
+			// IDE events are attached only once the IDE is up, so before that there is nothing
+			// more to detach.
+			if (!IdeApp.IsInitialized)
+				return;
 
 			IdeApp.CommandService.CommandActivated -= HandleCommandActivated;
 			IdeApp.FocusIn -= HandleFocusIn;

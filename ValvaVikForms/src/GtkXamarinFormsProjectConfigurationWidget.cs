@@ -309,7 +309,7 @@ namespace ValvaVik.Forms
 			}
 		}
 		
-		#region Version 1 event handlers
+		#region Event handlers
 		
 		void AppNameTextInserted (object o, TextInsertedArgs args)
 		{
@@ -369,7 +369,7 @@ namespace ValvaVik.Forms
 		
 		#endregion
 		
-		#region Version 1 members
+		#region Members
 		
 		public override void Dispose ()
 		{

@@ -171,8 +171,7 @@ namespace ValvaVik.Forms
 		
 		void ScaleWidgets (double scale)
 		{
-			double width = scale;
-			ScaleWidgetsWidth (width, leftBorderEventBox, 
+			ScaleWidgetsWidth (scale, leftBorderEventBox, 
 			                   configurationVBox, 
 			                   organizationInfoEventBox,
 			                   paddingLabel,
@@ -180,8 +179,7 @@ namespace ValvaVik.Forms
 			                   useSharedLibraryInfoEventBox,
 			                   targetPlatformsLabel);
 			
-			double height = scale;
-			ScaleWidgetsHeight (height, organizationInfoEventBox,
+			ScaleWidgetsHeight (scale, organizationInfoEventBox,
 			                    usePortableLibraryInfoIconPaddingLabel,
 			                    usePortableLibraryInfoEventBox,
 			                    useSharedLibraryInfoIconPaddingLabel,
@@ -315,7 +313,7 @@ namespace ValvaVik.Forms
 		{
 			// This runs only when the inserted text contains a carriage return. Rewriting Text
 			// raises Changed again, and the new text has none, so it does not recurse.
-			if (!(args.Text.IndexOf ('\r') < 0)) {
+			if (args.Text.IndexOf ('\r') >= 0) {
 				Entry entry = (Entry)o;
 				entry.Text = entry.Text.Replace ("\r", string.Empty);
 			}

@@ -416,11 +416,11 @@ A good solution for app developers writing code that is only intended for sharin
 			// Remove the table no longer knows its row. The widget must be a direct child of
 			// configurationTable, which is why iOSCheckButton is removed from targetPlatformsVBox
 			// separately.
-			var childdetails = (Table.TableChild)configurationTable [widget];
+			var widgetTableChild = (Table.TableChild)configurationTable [widget];
 			// A removed row still keeps the table's 7 pixel row spacing. Zeroing the spacing of
 			// the widget's top row stops empty rows from leaving gaps. Removing both an identifier
 			// row and a section therefore closes up the layout.
-			configurationTable.SetRowSpacing (childdetails.TopAttach, 0);
+			configurationTable.SetRowSpacing (widgetTableChild.TopAttach, 0);
 			configurationTable.Remove (widget);
 			// The field still refers to the disposed widget, so nothing may use it after removal.
 			widget.Dispose ();
@@ -894,14 +894,14 @@ A good solution for app developers writing code that is only intended for sharin
 			protected override bool OnExposeEvent (Gdk.EventExpose evnt)
 			{
 				// The base image is drawn first so the text lands on top of it.
-				var val = base.OnExposeEvent (evnt);
+				var result = base.OnExposeEvent (evnt);
 
 				// Text is drawn only once both an image and a wizard page are present; before the
 				// WizardPage setter runs, only the image is drawn.
 				if (Image != null && WizardPage != null)
 					DrawText ();
 
-				return val;
+				return result;
 			}
 
 			void DrawText ()
@@ -922,10 +922,10 @@ A good solution for app developers writing code that is only intended for sharin
 
 					// The fixed offsets 145 and 239 place the label at a spot on
 					// preview-xamarinforms.png. They must change if that image's layout changes.
-					int w = Allocation.X + 145 + xOffset;
-					int h = Allocation.Y + 239 + yOffset;
+					int x = Allocation.X + 145 + xOffset;
+					int y = Allocation.Y + 239 + yOffset;
 
-					GdkWindow.DrawLayout (Style.TextGC (StateType.Normal), w, h, layout);
+					GdkWindow.DrawLayout (Style.TextGC (StateType.Normal), x, y, layout);
 				}
 			}
 		}

@@ -387,10 +387,10 @@ namespace ValvaVik.Forms
 
         static INamedTypeSymbol ResolveType(XamlCompletionContext context, XName elementName)
         {
-            var fulllTypeName = XmlnsHelper.ResolveFullTypeName(elementName, context.XDocument);
-            if (fulllTypeName == null)
+            var fullTypeName = XmlnsHelper.ResolveFullTypeName(elementName, context.XDocument);
+            if (fullTypeName == null)
                 return null;
-            return context.Compilation.GetTypeByMetadataName(fulllTypeName);
+            return context.Compilation.GetTypeByMetadataName(fullTypeName);
         }
 
         /// <summary>

@@ -24,16 +24,16 @@ namespace ValvaVik.Forms
 			{
 				if (netProject.References.Any(r => r.Reference.StartsWith("Xamarin.Forms", StringComparison.Ordinal)))
 				{
-					if ( ((Project)netProject).Files.Any (f => f.Generator == "MSBuild:Compile" && f.BuildAction == "EmbeddedResource" && f.FilePath.Extension == ".xaml")) {
+					if (netProject.Files.Any (f => f.Generator == "MSBuild:Compile" && f.BuildAction == "EmbeddedResource" && f.FilePath.Extension == ".xaml")) {
 						// Snapshot taken once per project; the generator change is made on the
 						// shared project's own file entry when one lists the same path.
 						var sharedProjects = Solution.GetAllProjects ().OfType<SharedAssetsProject> ().ToArray ();
 						// ToArray copies the list so setting Generator never alters the sequence
 						// being walked.
-						foreach (var compileResource in ((Project)netProject).Files.ToArray().Where (f => f.Generator == "MSBuild:Compile" && f.BuildAction == "EmbeddedResource" && f.FilePath.Extension == ".xaml")) {
-							var shared = sharedProjects.FirstOrDefault (p => ((Project)p).Files.Any (f => f.FilePath == compileResource.FilePath));
+						foreach (var compileResource in netProject.Files.ToArray().Where (f => f.Generator == "MSBuild:Compile" && f.BuildAction == "EmbeddedResource" && f.FilePath.Extension == ".xaml")) {
+							var shared = sharedProjects.FirstOrDefault (p => p.Files.Any (f => f.FilePath == compileResource.FilePath));
 							if (shared != null) {
-								((Project)shared).Files.First (f => f.FilePath == compileResource.FilePath).Generator = "MSBuild:UpdateDesignTimeXaml";
+								shared.Files.First (f => f.FilePath == compileResource.FilePath).Generator = "MSBuild:UpdateDesignTimeXaml";
 								dirty.Add (shared);
 							} else {
 								compileResource.Generator = "MSBuild:UpdateDesignTimeXaml";

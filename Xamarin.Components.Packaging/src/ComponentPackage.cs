@@ -189,9 +189,9 @@ namespace Xamarin.Components.Packaging
 		{
 			// Every entry must lie inside the root folder; a sibling folder whose name merely
 			// starts with the root name does not pass.
-			var containsCruft = this.zipEntries.All (x => x.StartsWith (name.RootDirectoryName + "/"));
+			var allRooted = this.zipEntries.All (x => x.StartsWith (name.RootDirectoryName + "/"));
 			
-			if (!containsCruft)
+			if (!allRooted)
 				throw new InvalidPackageException ("Not all entries in file are rooted in " + name.RootDirectoryName + ". Check for cruft in your package."); 
 		}
 

@@ -17,14 +17,14 @@ namespace Xamarin.Components.Packaging
 		/// </summary>
 		public XmlElement CreateReferenceElement (XmlDocument xdoc)
 		{
-			var p = xdoc.CreateElement ("HintPath", xdoc.DocumentElement.NamespaceURI);
-			p.AppendChild (xdoc.CreateTextNode (System.IO.Path.Combine (RelativePath, "lib\\", Spec.Framework, System.IO.Path.GetFileName (Path))));
+			var hintPath = xdoc.CreateElement ("HintPath", xdoc.DocumentElement.NamespaceURI);
+			hintPath.AppendChild (xdoc.CreateTextNode (System.IO.Path.Combine (RelativePath, "lib\\", Spec.Framework, System.IO.Path.GetFileName (Path))));
 
-			var ch = xdoc.CreateElement ("Reference", xdoc.DocumentElement.NamespaceURI);
+			var reference = xdoc.CreateElement ("Reference", xdoc.DocumentElement.NamespaceURI);
 			// The Include name is the file name without its extension.
-			ch.SetAttribute ("Include", System.IO.Path.GetFileNameWithoutExtension (Path));
-			ch.AppendChild (p);
-			return ch;
+			reference.SetAttribute ("Include", System.IO.Path.GetFileNameWithoutExtension (Path));
+			reference.AppendChild (hintPath);
+			return reference;
 		}
 
 		public override string ToString ()

@@ -263,12 +263,12 @@ namespace Xamarin.Components.Packaging.Creation {
 
         // Exclude the component package solution and packages, writing must be done in
         // WriteSampleSolution and WriteSampleCsproj respectively
-        var solutionFileName = Path.GetFileName(p);
-        var solutionSampleFileName = (spec.PackageFileName.RootDirectoryName + ".xam");
-        var tmpSolutionPath = Path.GetFileName((solutionPath));
+        var fileName = Path.GetFileName(p);
+        var packageFileName = spec.PackageFileName.RootDirectoryName + ".xam";
+        var sampleSolutionFileName = Path.GetFileName(solutionPath);
         // The sample solution itself and the "<root>.xam" file are skipped here because the
         // solution is written again at the end with the excluded projects removed.
-        if (solutionFileName.Equals(tmpSolutionPath, comparison) || solutionFileName.Equals(solutionSampleFileName)) {
+        if (fileName.Equals(sampleSolutionFileName, comparison) || fileName.Equals(packageFileName)) {
           return;
         }
 
@@ -352,10 +352,10 @@ namespace Xamarin.Components.Packaging.Creation {
       // An empty prefix list means no library can replace any reference, so projects without
       // ProjectTypeGuids are never rewritten.
       var validLibraryPrefixes = new string[0];
-      var ptgs = xmlDoc.DocumentElement.GetElementsByTagName("ProjectTypeGuids").OfType<XmlElement>().FirstOrDefault();
-      if (ptgs != null) {
+      var projectTypeGuids = xmlDoc.DocumentElement.GetElementsByTagName("ProjectTypeGuids").OfType<XmlElement>().FirstOrDefault();
+      if (projectTypeGuids != null) {
         // Upper-casing the text lets it match the upper-case keys in GuidToLibraryShortnameMap.
-        var typeGuids = ptgs.InnerText.ToUpperInvariant();
+        var typeGuids = projectTypeGuids.InnerText.ToUpperInvariant();
         // The C# language GUID is removed first because it names no target platform. For example,
         // an Android project type plus the C# GUID gives the prefixes "android" and "mobile".
         var guids = typeGuids.Split(';').Except(ExcludedTypeGuids);
@@ -389,8 +389,7 @@ namespace Xamarin.Components.Packaging.Creation {
 
       foreach (var itemGroup in xmlDoc.DocumentElement.GetElementsByTagName("ItemGroup").OfType<XmlElement>()) {
         // handle ProjectReference entries
-        var projectReference = itemGroup;
-        var projReferences = projectReference.GetElementsByTagName("ProjectReference").OfType<XmlElement>().ToList();
+        var projReferences = itemGroup.GetElementsByTagName("ProjectReference").OfType<XmlElement>().ToList();
         foreach (var projReference in projReferences) {
           var include = projReference.Attributes["Include"].Value;
           var fullPath = Path.GetFullPath(Path.Combine(csprojDir, Platform.AsNativePath(include)));
@@ -399,7 +398,7 @@ namespace Xamarin.Components.Packaging.Creation {
           if (sampleSpec.RemoveProjects.Contains(projReference.GetElementsByTagName("Name")[0].InnerText.Trim())) {
             removedProjectDirs.Add(fullPath);
             removedProjectDirs.AddRange(GetCsprojIncludedProjects(fullPath));
-            projectReference.RemoveChild(projReference);
+            itemGroup.RemoveChild(projReference);
             continue;
           }
 
@@ -417,7 +416,7 @@ namespace Xamarin.Components.Packaging.Creation {
             removedProjectDirs.Add(fullPath);
             removedProjectDirs.AddRange(GetCsprojIncludedProjects(fullPath));
             // The loop works on a copied list, so removing the node while iterating is allowed.
-            projectReference.RemoveChild(projReference);
+            itemGroup.RemoveChild(projReference);
             referenceItemGroup.AppendChild(libAsm.CreateReferenceElement(xmlDoc));
           }
 
@@ -434,15 +433,14 @@ namespace Xamarin.Components.Packaging.Creation {
       // remove any included project files that you asked to be ditched
       if (filesToExclude.Count > 0) {
         foreach (var itemGroup in xmlDoc.DocumentElement.GetElementsByTagName("ItemGroup").OfType<XmlElement>()) {
-          var itemNode = itemGroup;
-          foreach (var i in itemNode.ChildNodes.OfType<XmlElement> ().ToList()) {
+          foreach (var i in itemGroup.ChildNodes.OfType<XmlElement> ().ToList()) {
             // References are skipped because the steps above already handled them; every other
             // item must carry an Include attribute or this line throws.
             if (i.Name != "Reference" && i.Name != "ProjectReference") {
               var include = i.Attributes["Include"].Value;
               var fullPath = Path.GetFullPath(Path.Combine(csprojDir, Platform.AsNativePath(include)));
               if (filesToExclude.Contains(fullPath)) {
-                itemNode.RemoveChild(i);
+                itemGroup.RemoveChild(i);
               }
             }
           }
@@ -479,9 +477,8 @@ namespace Xamarin.Components.Packaging.Creation {
     }
 
     XmlDocument InstallNuGets(PackageSpec spec, SampleSpec sampleSpec, XmlDocument xmlDoc, string filePath, string solutionEntry, string projectEntryName) {
-      var result = null as XmlDocument;
       // No packages.config is generated at present, so the block that writes one below never runs.
-      return result;
+      return null;
     }
 
     void RewriteBinaryReferences(XmlElement itemGroup, string projDir, List<LibAssemblyRef> libAsms, XmlElement refsGroup, XmlDocument xdoc, string[] validLibraryPrefixes) {
@@ -507,15 +504,15 @@ namespace Xamarin.Components.Packaging.Creation {
       if (!fileNameEquals || !File.Exists(asmPath1) || !File.Exists(asmPath2))
         return false;
 
-      byte[] asmData1;
+      byte[] asmHash1;
       using (var md5 = MD5.Create())
       using (var fs1 = File.OpenRead(asmPath1))
-        asmData1 = md5.ComputeHash(fs1);
-      byte[] asmData2;
+        asmHash1 = md5.ComputeHash(fs1);
+      byte[] asmHash2;
       using (var md5 = MD5.Create())
       using (var fs2 = File.OpenRead(asmPath2))
-        asmData2 = md5.ComputeHash(fs2);
-      return asmData1.SequenceEqual(asmData2);
+        asmHash2 = md5.ComputeHash(fs2);
+      return asmHash1.SequenceEqual(asmHash2);
     }
 
     IEnumerable<LibAssemblyRef> GetAllLibAssemblies(PackageSpec spec, string entryName) {
@@ -524,7 +521,7 @@ namespace Xamarin.Components.Packaging.Creation {
       // "root/samples/S/P/P.csproj" gives "samples/S/P/P.csproj", which splits into four parts, so
       // three ".." segments are used to climb back to the root.
       var numSlashes = entryName.Substring(entryName.IndexOf(Path.DirectorySeparatorChar) + 1).Split(Path.DirectorySeparatorChar).Length - 1;
-      var relDir = Path.Combine(Enumerable.ToArray(Enumerable.Repeat("..", numSlashes)));
+      var relDir = Path.Combine(Enumerable.Repeat("..", numSlashes).ToArray());
       foreach (var library in spec.LibrarySpecs) {
         yield return new LibAssemblyRef {
           Path = Path.GetFullPath(library.FilePath),
@@ -559,8 +556,8 @@ namespace Xamarin.Components.Packaging.Creation {
       var retval = new List<string>();
       var xmlDoc = new XmlDocument();
       xmlDoc.Load(csprojPath);
-      foreach (var projectReference in xmlDoc.DocumentElement.GetElementsByTagName("ItemGroup").OfType<XmlElement>()) {
-        var projReferences = projectReference.GetElementsByTagName("ProjectReference").OfType<XmlElement>().ToList();
+      foreach (var itemGroup in xmlDoc.DocumentElement.GetElementsByTagName("ItemGroup").OfType<XmlElement>()) {
+        var projReferences = itemGroup.GetElementsByTagName("ProjectReference").OfType<XmlElement>().ToList();
         foreach (var projReference in projReferences) {
           var include = projReference.Attributes["Include"].Value;
           var fullPath = Path.GetFullPath(Path.Combine(csprojDir, Platform.AsNativePath(include)));
@@ -580,9 +577,9 @@ namespace Xamarin.Components.Packaging.Creation {
       var outpaths = new Dictionary<string, string>();
 
       foreach (var propGroup in xmlDoc.DocumentElement.GetElementsByTagName("PropertyGroup").OfType<XmlElement>()) {
-        var assemblyNameS = propGroup.GetElementsByTagName("AssemblyName").OfType<XmlElement>().FirstOrDefault();
-        if (assemblyNameS != null) {
-          assemblyName = assemblyNameS.InnerText.Trim();
+        var assemblyNameElement = propGroup.GetElementsByTagName("AssemblyName").OfType<XmlElement>().FirstOrDefault();
+        if (assemblyNameElement != null) {
+          assemblyName = assemblyNameElement.InnerText.Trim();
         }
 
         var outPath = propGroup.GetElementsByTagName("OutputPath").OfType<XmlElement>().FirstOrDefault();
@@ -681,10 +678,10 @@ namespace Xamarin.Components.Packaging.Creation {
 			this.WriteFile (zipStream, spec.PackageFileName.RootDirectoryName + "/docs/" + spec.PackageFileName.Id + ".zip", zipFilePath);
 
 			// Use index root or docs directory, mdoc has issues if we use one directory up when it is needed
-			var dirInfos = Directory.GetDirectories (docPath);
+			var subdirectories = Directory.GetDirectories (docPath);
 			// Subdirectories are checked before docPath itself, so an index.xml in a subdirectory
 			// is preferred over one at the top level.
-			var indexRootDir = dirInfos.Concat (new[] { docPath }).FirstOrDefault (d => File.Exists (Path.Combine (d, "index.xml")));
+			var indexRootDir = subdirectories.Concat (new[] { docPath }).FirstOrDefault (d => File.Exists (Path.Combine (d, "index.xml")));
 			if (indexRootDir == null) {
 				throw new ApplicationException ("Could not find index.xml");
 			}

@@ -197,17 +197,17 @@ namespace Xamarin.Ide.LogReporting
 		/// </summary>
 		public static string GetUserId (out bool isNewUser)
 		{
-			var exeDir = Environment.GetFolderPath (Environment.SpecialFolder.Personal);
+			var configDir = Environment.GetFolderPath (Environment.SpecialFolder.Personal);
 			if (Platform.IsWindows) {
-				exeDir = Environment.GetFolderPath (Environment.SpecialFolder.LocalApplicationData);
-				exeDir = Path.Combine (exeDir, "Xamarin", "Config");
+				configDir = Environment.GetFolderPath (Environment.SpecialFolder.LocalApplicationData);
+				configDir = Path.Combine (configDir, "Xamarin", "Config");
 			} else {
-				exeDir = Path.Combine (exeDir, "Library", "Preferences", "Xamarin");
+				configDir = Path.Combine (configDir, "Library", "Preferences", "Xamarin");
 			}
 			// Creates the folder first so the write below cannot fail on a missing directory on
 			// first run.
-			Directory.CreateDirectory (exeDir);
-			var idFile = Path.Combine (exeDir, "InsightsUserId.txt");
+			Directory.CreateDirectory (configDir);
+			var idFile = Path.Combine (configDir, "InsightsUserId.txt");
 			if (File.Exists (idFile)) {
 				isNewUser = false;
 				var fileId = File.ReadAllText (idFile);
@@ -340,7 +340,6 @@ namespace Xamarin.Ide.LogReporting
 				}
 			}
 
-			assemblyDir = ((FilePath)Assembly.GetEntryAssembly ().Location).ParentDirectory;
 			buildInfoPath = assemblyDir.Combine ("buildinfo_xamarin");
 			if (File.Exists (buildInfoPath)) {
 				var lines = File.ReadAllLines (buildInfoPath).Select (l => l.Trim ()).Where (l => !string.IsNullOrEmpty (l)).ToArray ();

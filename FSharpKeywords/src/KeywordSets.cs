@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Diagnostics;
 
 namespace FSharpKeywords
@@ -15,8 +14,7 @@ namespace FSharpKeywords
         static KeywordSets()
         {
             // CreateSet yields an immutable F# set, so readers on any thread can share it.
-            Microsoft.FSharp.Collections.FSharpSet<string> b = Microsoft.FSharp.Core.ExtraTopLevelOperators.CreateSet<string>(((IEnumerable<string>)Microsoft.FSharp.Compiler.SourceCodeServices.PrettyNaming.KeywordNames));
-            Keywords = b;
+            Keywords = Microsoft.FSharp.Core.ExtraTopLevelOperators.CreateSet<string>(Microsoft.FSharp.Compiler.SourceCodeServices.PrettyNaming.KeywordNames);
         }
     }
 }

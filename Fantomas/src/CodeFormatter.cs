@@ -140,19 +140,14 @@ namespace Fantomas
           return other != null ? -1 : 0;
         else if (other == null)
           return 1;
-        int num1 = this._tag;
-        int tag = other._tag;
-        if (num1 == tag)
-          return 0;
-        else
-          return num1 - tag;
+        return this._tag - other._tag;
       }
 
       public int CompareTo(object obj)
       {
         // An argument that is neither a BlockType nor null throws InvalidCastException here
         // instead of returning a result.
-        return ((IComparable<CodeFormatter.BlockType>)this).CompareTo((CodeFormatter.BlockType)obj);
+        return this.CompareTo((CodeFormatter.BlockType)obj);
       }
 
       public int CompareTo(object other, IComparer comp)
@@ -161,14 +156,9 @@ namespace Fantomas
         CodeFormatter.BlockType blockType = (CodeFormatter.BlockType)other;
         if (this == null)
           return other != null ? -1 : 0;
-        else if ((CodeFormatter.BlockType)other == null)
+        else if (blockType == null)
           return 1;
-        int num1 = this._tag;
-        int tag = blockType._tag;
-        if (num1 == tag)
-          return 0;
-        else
-          return num1 - tag;
+        return this._tag - blockType._tag;
       }
 
       public int GetHashCode(IEqualityComparer comp)
@@ -194,7 +184,7 @@ namespace Fantomas
       {
         // The structural overload never consults its comparer, so both hash methods always return
         // the tag.
-        return ((IStructuralEquatable)this).GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+        return this.GetHashCode(LanguagePrimitives.GenericEqualityComparer);
       }
 
       public bool Equals(object obj, IEqualityComparer comp)
@@ -206,12 +196,7 @@ namespace Fantomas
         CodeFormatter.BlockType blockType = obj as CodeFormatter.BlockType;
         if (blockType == null)
           return false;
-        int num1 = this._tag;
-        int tag = blockType._tag;
-        if (num1 == tag)
-          return true;
-        else
-          return false;
+        return this._tag == blockType._tag;
       }
 
       public bool Equals(CodeFormatter.BlockType other)
@@ -220,12 +205,7 @@ namespace Fantomas
           return other == null;
         if (other == null)
           return false;
-        int num1 = this._tag;
-        int tag = other._tag;
-        if (num1 == tag)
-          return true;
-        else
-          return false;
+        return this._tag == other._tag;
       }
 
       public sealed override bool Equals(object obj)

@@ -121,7 +121,7 @@ namespace ValvaVik.Forms
         // Trims before storing, so the ProjectName and both identifiers are derived from the
         // trimmed text; a null value throws here.
         this.appName = value.Trim();
-        this.wizard.Parameters [XamarinFormsProjectTemplateWizardPage.placeholderAppName] = this.appName;
+        this.wizard.Parameters ["AppName"] = this.appName;
         this.wizard.Parameters ["ProjectName"] = NewProjectConfiguration.GenerateValidProjectName (this.appName);
         GenerateIdentifier();
         UpdateCanMoveNext();
